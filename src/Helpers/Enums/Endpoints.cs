@@ -1,0 +1,7 @@
+namespace VirtualCard.Helpers.Enums;
+
+public enum Endpoints
+{
+    login,
+    chpwd
+}

@@ -1,0 +1,8 @@
+namespace VirtualCard.Helpers.Enums;
+
+public enum PermissionReasons
+{
+    Location,
+    LocationBluetooth,
+    Bluetooth,
+}

@@ -1,0 +1,8 @@
+using VirtualCard.Models;
+
+namespace VirtualCard.Services.Interfaces;
+
+public interface ILoginService
+{
+    Task<bool> LoginUser(UserModel user, bool needShowError = true);
+}
