@@ -2,7 +2,6 @@ using CommunityToolkit.Maui.Core.Extensions;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Graphics;
-using Microsoft.Maui.Media;
 using SkiaSharp;
 using SkiaSharp.Views.Maui;
 using System.Diagnostics;

@@ -2,13 +2,10 @@ using CommunityToolkit.Maui.Core.Extensions;
 using Microsoft.Extensions.DependencyInjection;
 using VirtualCard.Helpers;
 using VirtualCard.Helpers.Extensions;
-using VirtualCard.Helpers.Settings;
-using VirtualCard.Manager;
 using VirtualCard.Models.Http.Request;
-using VirtualCard.Models.UI;
 using VirtualCard.Services;
 using VirtualCard.Services.Interfaces;
-using VirtualCard.ViewModels;
+using Texts = VirtualCard.Resources.Texts.Texts;
 
 namespace VirtualCard.Pages.Views;
 public partial class ChangePasswordPage : Base.BasePage
@@ -31,7 +28,7 @@ public partial class ChangePasswordPage : Base.BasePage
 
         try
         {
-            await LoadingAsync(Resources.Texts.Texts.Loading_Generic);
+            await LoadingAsync(Texts.Loading_Generic);
 
             if (!CanChangePassword())
             {
@@ -57,7 +54,7 @@ public partial class ChangePasswordPage : Base.BasePage
             Settings.UserModel.MustChangePassword = false;
             SaveService.SaveUser(Settings.UserModel);
 
-            await ShowPopup(Resources.Texts.Texts.ChangedPassword);
+            await ShowPopup(Texts.ChangedPassword);
             await Navigation.PopAsync(false);
         }
         catch (Exception ex)
@@ -75,7 +72,7 @@ public partial class ChangePasswordPage : Base.BasePage
     {
         if (Connectivity.NetworkAccess != NetworkAccess.Internet)
         {
-            ShowError(Resources.Texts.Texts.Error_DeviceOffline);
+            ShowError(Texts.Error_DeviceOffline);
             return false;
         }
 
@@ -83,25 +80,25 @@ public partial class ChangePasswordPage : Base.BasePage
             string.IsNullOrEmpty(newPassword) ||
             string.IsNullOrEmpty(newPasswordRepeat))
         {
-            ShowError(Resources.Texts.Texts.Error_AllFieldsNotFilled);
+            ShowError(Texts.Error_AllFieldsNotFilled);
             return false;
         }
 
         if (!Settings.UserModel.Pass.Equals(oldPassword))
         {
-            ShowError(Resources.Texts.Texts.Error_OldPasswordNotCorrect);
+            ShowError(Texts.Error_OldPasswordNotCorrect);
             return false;
         }
 
         if (Settings.UserModel.Pass.Equals(newPassword))
         {
-            ShowError(Resources.Texts.Texts.Error_SameOldAndNew);
+            ShowError(Texts.Error_SameOldAndNew);
             return false;
         }
 
         if (!newPassword.Equals(newPasswordRepeat))
         {
-            ShowError(Resources.Texts.Texts.Error_NewAndRepeatAreDifferent);
+            ShowError(Texts.Error_NewAndRepeatAreDifferent);
             return false;
         }
 

@@ -1,5 +1,6 @@
 using CommunityToolkit.Maui.Core.Extensions;
 using VirtualCard.Helpers.Extensions;
+using static VirtualCard.Helpers.Settings;
 
 namespace VirtualCard.Pages.Views;
 

@@ -4,6 +4,7 @@ using VirtualCard.Helpers.Extensions;
 using VirtualCard.Pages.Views.Base;
 using VirtualCard.Services;
 using VirtualCard.Services.Interfaces;
+using Texts = VirtualCard.Resources.Texts.Texts;
 
 namespace VirtualCard.Pages.Views;
 
@@ -148,7 +149,7 @@ public partial class QrcodePage : BasePage
 
     async Task LoginError()
     {
-        await DisplayAlert("Error", Resources.Texts.Texts.LoginFast_Error, "Ok");
+        await DisplayAlert("Error", Texts.LoginFast_Error, "Ok");
         await Navigation.PushAsync(new LoginPage());
     }
 
