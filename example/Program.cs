@@ -109,12 +109,19 @@ void Handle(string[] words)
 
 Page CurrentPage() => ((NavigationPage)Application.Current.MainPage).CurrentPage;
 
-object Find(string name) => CurrentPage().FindByName(name) ?? throw new ArgumentException($"No element {name} on {CurrentPage().GetType().Name}");
+// NAME, or NAME.N for the Nth child of a named layout.
+object Find(string name)
+{
+    var parts = name.Split('.');
+    var element = CurrentPage().FindByName(parts[0]) ?? throw new ArgumentException($"No element {parts[0]} on {CurrentPage().GetType().Name}");
+    return parts.Length > 1 ? ((Layout)element).Children[int.Parse(parts[1])] : element;
+}
 
 void Print()
 {
     var page = CurrentPage();
-    Console.WriteLine($"== {page.GetType().Name}");
+    var background = (page.Background as LinearGradientBrush)?.GradientStops[0].Color.ToHex();
+    Console.WriteLine($"== {page.GetType().Name}{(background == null ? "" : $" (background {background})")}");
     Show(((ContentPage)page).Content, page, "  ");
     foreach (var url in Phone.OpenedUrls)
         Console.WriteLine($"  browser: {url}");
@@ -137,6 +144,7 @@ void Show(Element element, Page page, string indent)
         Entry entry => $"[{(entry.IsPassword && entry.Text.Length > 0 ? new string('*', entry.Text.Length) : entry.Text)}] ({entry.Placeholder})",
         CheckBox box => box.IsChecked ? "[x]" : "[ ]",
         ImageButton image => $"({image.Source})",
+        Image image when name != null => $"<{image.Source}>",
         Button button => $"({button.Text})",
         BarcodeGeneratorView code => $"QR {code.Value}",
         CircularProgressBar bar => $"{bar.Progress:P0} {bar.Color.ToHex()}",

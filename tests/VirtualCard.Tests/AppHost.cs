@@ -30,8 +30,7 @@ public static class AppHost
         Phone.DeniedPermissions.Clear();
         Phone.AnswerAlert(false);
         Phone.Closed = false;
-        Radio.On();
-        Radio.Clocks.Clear();
+        Radio.Reset();
         Settings.UserModel = null;
         Settings.IsLoginRequired = false;
         Settings.NeedNavigateToLogin = false;

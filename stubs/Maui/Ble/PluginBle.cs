@@ -8,7 +8,7 @@ namespace Plugin.BLE
 {
     public static class CrossBluetoothLE
     {
-        public static IBluetoothLE Current { get; } = new BluetoothLE();
+        public static IBluetoothLE Current => Radio.Bluetooth;
     }
 
     class BluetoothLE : IBluetoothLE

@@ -11,6 +11,16 @@ public static class Radio
 
     public static List<Clock> Clocks { get; } = new();
 
+    internal static BluetoothLE Bluetooth { get; private set; } = new();
+
+    /// <summary>A new phone's radio: on, no clock in range, nobody listening.</summary>
+    public static void Reset()
+    {
+        State = BluetoothState.On;
+        Clocks.Clear();
+        Bluetooth = new();
+    }
+
     public static void On() => Set(BluetoothState.On);
 
     public static void Off() => Set(BluetoothState.Off);
@@ -30,7 +40,7 @@ public static class Radio
         if (State == state)
             return;
         State = state;
-        ((BluetoothLE)CrossBluetoothLE.Current).RaiseStateChanged();
+        Bluetooth.RaiseStateChanged();
     }
 }
 
