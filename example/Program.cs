@@ -19,7 +19,8 @@ Phone.PreferencesFile = Environment.GetEnvironmentVariable("VIRTUALCARD_PREFEREN
 var settle = TimeSpan.FromMilliseconds(int.Parse(Environment.GetEnvironmentVariable("VIRTUALCARD_SETTLE_MS") ?? "800"));
 var clocks = new Dictionary<string, Clock>();
 
-NetworkService.BASE_ENDPOINT = Environment.GetEnvironmentVariable("VIRTUALCARD_SERVER") ?? "http://127.0.0.1:5080";
+NetworkService.NET_ONE_ENDPOINT = NetworkService.NET_SIX_ENDPOINT = NetworkService.BASE_ENDPOINT =
+    Environment.GetEnvironmentVariable("VIRTUALCARD_SERVER") ?? "http://127.0.0.1:5080";
 var application = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
 application.OnCreate();
 var activity = new MainActivity();

@@ -9,9 +9,11 @@ namespace VirtualCard.Services
 {
     public class NetworkService : INetworkService
     {
-        public static string BASE_ENDPOINT = Preferences.Get("IsNetOne", false)
-            ? "https://one.backend.example:8092"
-            : "https://six.backend.example:81";
+        /// <summary>The two company servers that the login page switches between; a run points them at its own server.</summary>
+        public static string NET_ONE_ENDPOINT = "https://one.backend.example:8092";
+        public static string NET_SIX_ENDPOINT = "https://six.backend.example:81";
+
+        public static string BASE_ENDPOINT = Preferences.Get("IsNetOne", false) ? NET_ONE_ENDPOINT : NET_SIX_ENDPOINT;
 
         private readonly HttpClient client = new();
         private string sesion;

@@ -7,7 +7,7 @@ public sealed class MainLoop : SynchronizationContext
 {
     readonly BlockingCollection<(SendOrPostCallback Callback, object State)> queue = new();
 
-    public static MainLoop Current { get; private set; }
+    public static new MainLoop Current { get; private set; }
 
     public Thread Thread { get; } = Thread.CurrentThread;
 

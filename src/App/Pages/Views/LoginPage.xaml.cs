@@ -91,8 +91,8 @@ public partial class LoginPage : BasePage
         SwitchFrame.HorizontalOptions = isActual ? LayoutOptions.End : LayoutOptions.Start;
         Preferences.Set("IsNetOne", isActual);
         NetworkService.BASE_ENDPOINT = isActual
-            ? "https://one.backend.example:8092"
-            : "https://six.backend.example:81";
+            ? NetworkService.NET_ONE_ENDPOINT
+            : NetworkService.NET_SIX_ENDPOINT;
         EndPointLabel.Text = isActual
             ? "netTime one\n"
             : "netTime 6\nWelviNix";
