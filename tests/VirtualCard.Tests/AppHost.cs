@@ -1,9 +1,9 @@
 using Android.Runtime;
 using MauiStubs;
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Networking;
 using Microsoft.Maui.Storage;
 using VirtualCard.Helpers;
+using VirtualCard.Pages.Views;
 using VirtualCard.Services;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -25,11 +25,7 @@ public static class AppHost
     {
         Loop = MainLoop.Install();
         Preferences.Clear();
-        Phone.NetworkAccess = NetworkAccess.Internet;
-        Phone.Finger = Finger.None;
-        Phone.DeniedPermissions.Clear();
-        Phone.AnswerAlert(false);
-        Phone.Closed = false;
+        Phone.Reset();
         Radio.Reset();
         Settings.UserModel = null;
         Settings.IsLoginRequired = false;
@@ -71,5 +67,13 @@ public static class AppHost
         Type("UserEntry", user);
         Type("PassEntry", password);
         Find<Button>("LoginButton").SendClicked();
+    }
+
+    /// <summary>On ClockTypePage (waited for), taps the tile around a label (VirtualCardLabel, QrCodeLabel); waits for the next page.</summary>
+    public static void Choose(string label)
+    {
+        Until(() => Page is ClockTypePage);
+        ((View)Find<Label>(label).Parent.Parent).SendTapped();
+        Until(() => Page is not ClockTypePage);
     }
 }

@@ -74,12 +74,10 @@ public static class Platform
 
 public static class Permissions
 {
-    static readonly Dictionary<string, int> refusals = new();
-
     public abstract class BasePermission
     {
         public virtual Task<PermissionStatus> CheckStatusAsync() => Task.FromResult(
-            refusals.ContainsKey(Name) ? PermissionStatus.Denied
+            Phone.Refusals.ContainsKey(Name) ? PermissionStatus.Denied
             : Phone.DeniedPermissions.Contains(Name) ? PermissionStatus.Unknown
             : PermissionStatus.Granted);
 
@@ -87,15 +85,15 @@ public static class Permissions
         {
             if (!Phone.DeniedPermissions.Contains(Name))
             {
-                refusals.Remove(Name);
+                Phone.Refusals.Remove(Name);
                 return Task.FromResult(PermissionStatus.Granted);
             }
-            refusals[Name] = refusals.GetValueOrDefault(Name) + 1;
+            Phone.Refusals[Name] = Phone.Refusals.GetValueOrDefault(Name) + 1;
             return Task.FromResult(PermissionStatus.Denied);
         }
 
         /// <summary>Android asks for a rationale after the first refusal, and no more once the user refused again.</summary>
-        public virtual bool ShouldShowRationale() => refusals.GetValueOrDefault(Name) == 1;
+        public virtual bool ShouldShowRationale() => Phone.Refusals.GetValueOrDefault(Name) == 1;
 
         string Name => GetType().Name;
     }

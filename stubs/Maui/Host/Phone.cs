@@ -31,8 +31,24 @@ public static class Phone
 
     public static bool Closed { get; set; }
 
+    /// <summary>How often the user refused each permission.</summary>
+    internal static Dictionary<string, int> Refusals { get; } = new();
+
     /// <summary>The alert on screen, if any.</summary>
     public static Alert Alert { get; internal set; }
+
+    /// <summary>A new phone: online, no finger reader, nothing denied, opened or shown.</summary>
+    public static void Reset()
+    {
+        NetworkAccess = NetworkAccess.Internet;
+        Finger = Finger.None;
+        DeniedPermissions.Clear();
+        Refusals.Clear();
+        OpenedUrls.Clear();
+        SettingsShown = false;
+        Closed = false;
+        AnswerAlert(false);
+    }
 
     /// <summary>Presses a button of the alert on screen: true for accept, false for cancel.</summary>
     public static void AnswerAlert(bool accept)
