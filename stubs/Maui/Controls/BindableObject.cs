@@ -40,7 +40,6 @@ public class BindableObject : INotifyPropertyChanged
     internal readonly Dictionary<string, object> Attached = new();
 
     public event PropertyChangedEventHandler PropertyChanged;
-    public event EventHandler BindingContextChanged;
 
     public IDispatcher Dispatcher => Microsoft.Maui.Dispatching.Dispatcher.Main;
 
@@ -70,11 +69,7 @@ public class BindableObject : INotifyPropertyChanged
         OnBindingContextChanged();
     }
 
-    protected virtual void OnBindingContextChanged()
-    {
-        BindingContextChanged?.Invoke(this, EventArgs.Empty);
-        OnPropertyChanged(nameof(BindingContext));
-    }
+    protected virtual void OnBindingContextChanged() => OnPropertyChanged(nameof(BindingContext));
 
     protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null) =>
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
@@ -151,8 +146,6 @@ public class Element : BindableObject
     Element parent;
     internal readonly Dictionary<string, object> Names = new();
     internal readonly List<Element> LogicalChildren = new();
-
-    public string StyleId { get; set; }
 
     public Element Parent
     {

@@ -92,7 +92,6 @@ namespace Microsoft.Maui.Controls
 {
     public interface INavigation
     {
-        IReadOnlyList<Page> NavigationStack { get; }
         Task PushAsync(Page page);
         Task PushAsync(Page page, bool animated);
         Task<Page> PopAsync();
@@ -102,7 +101,6 @@ namespace Microsoft.Maui.Controls
     public class Page : VisualElement
     {
         public INavigation Navigation { get; internal set; }
-        public string Title { get; set; }
         public bool IsAppearing { get; private set; }
 
         protected virtual void OnAppearing() { }
@@ -158,8 +156,6 @@ namespace Microsoft.Maui.Controls
         }
 
         public Page CurrentPage => stack[^1];
-
-        public IReadOnlyList<Page> NavigationStack => stack;
 
         public static void SetHasNavigationBar(BindableObject page, bool value) => page.Attached["NavigationPage.HasNavigationBar"] = value;
 

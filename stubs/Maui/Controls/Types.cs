@@ -38,7 +38,6 @@ namespace Microsoft.Maui
     {
         public static readonly Easing Linear = new();
         public static readonly Easing CubicOut = new();
-        public static readonly Easing CubicIn = new();
     }
 }
 
@@ -54,9 +53,7 @@ namespace Microsoft.Maui.Controls
         public static readonly LayoutOptions Center = new(LayoutAlignment.Center, false);
         public static readonly LayoutOptions End = new(LayoutAlignment.End, false);
         public static readonly LayoutOptions Fill = new(LayoutAlignment.Fill, false);
-        public static readonly LayoutOptions StartAndExpand = new(LayoutAlignment.Start, true);
         public static readonly LayoutOptions CenterAndExpand = new(LayoutAlignment.Center, true);
-        public static readonly LayoutOptions EndAndExpand = new(LayoutAlignment.End, true);
         public static readonly LayoutOptions FillAndExpand = new(LayoutAlignment.Fill, true);
     }
 
@@ -124,9 +121,6 @@ namespace Microsoft.Maui.Controls
     public class ResourceDictionary : Dictionary<string, object>
     {
         public IList<ResourceDictionary> MergedDictionaries { get; } = new List<ResourceDictionary>();
-
-        /// <summary>The XAML file this dictionary was loaded from (set by the XAML loader).</summary>
-        public string Source { get; set; }
 
         public new bool TryGetValue(string key, out object value)
         {

@@ -53,8 +53,6 @@ public class VisualElement : Element
 
     public bool Focus() => IsFocused = IsEnabled;
 
-    public void Unfocus() => IsFocused = false;
-
     protected virtual void OnSizeAllocated(double width, double height) { }
 }
 
@@ -93,7 +91,6 @@ public class TapGestureRecognizer : Element, IGestureRecognizer
 
     public ICommand Command { get => command; set => Set(ref command, value); }
     public object CommandParameter { get; set; }
-    public int NumberOfTapsRequired { get; set; } = 1;
 
     public event EventHandler<TappedEventArgs> Tapped;
 

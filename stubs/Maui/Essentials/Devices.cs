@@ -13,7 +13,6 @@ namespace Microsoft.Maui.Devices
     public readonly record struct DeviceIdiom(string Name)
     {
         public static DeviceIdiom Phone { get; } = new("Phone");
-        public static DeviceIdiom Tablet { get; } = new("Tablet");
         public override string ToString() => Name;
     }
 

@@ -21,18 +21,6 @@ public sealed class MainLoop : SynchronizationContext
 
     public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state));
 
-    public override void Send(SendOrPostCallback d, object state)
-    {
-        if (Thread.CurrentThread == Thread)
-        {
-            d(state);
-            return;
-        }
-        using var done = new ManualResetEventSlim();
-        Post(s => { try { d(s); } finally { done.Set(); } }, state);
-        done.Wait();
-    }
-
     public override SynchronizationContext CreateCopy() => this;
 
     /// <summary>Runs the queued work for the given time.</summary>

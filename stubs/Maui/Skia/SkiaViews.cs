@@ -20,9 +20,6 @@ namespace SkiaSharp.Views.Maui.Controls
 
         public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface;
 
-        /// <summary>What was drawn last.</summary>
-        public SKImage Snapshot() => surface?.Snapshot();
-
         public void InvalidateSurface()
         {
             var info = new SKImageInfo((int)(WidthRequest > 0 ? WidthRequest : 200), (int)(HeightRequest > 0 ? HeightRequest : 200));

@@ -138,7 +138,6 @@ namespace Microsoft.Maui.Controls.Xaml
             {
                 var path = Path.Combine(Path.GetDirectoryName(resourceId), source.Value).Replace('\\', '/');
                 new XamlLoader(rootType, path).Load(dictionary);
-                dictionary.Source = path;
             }
             if (node.Attribute(X + "Name") is { } name)
                 names[name.Value] = target;
