@@ -69,6 +69,16 @@ public static class AppHost
         Find<Button>("LoginButton").SendClicked();
     }
 
+    /// <summary>Starts with the type chosen before, logs ana in and waits for that page.</summary>
+    public static void LoginWithTypeChosen(bool qrCode)
+    {
+        Preferences.Set("IsUserChoise", true);
+        Preferences.Set("IsQrCodeSelected", qrCode);
+        Start();
+        Login();
+        Until(() => qrCode ? Page is QrcodePage : Page is VirtualCardPage);
+    }
+
     /// <summary>On ClockTypePage (waited for), taps the tile around a label (VirtualCardLabel, QrCodeLabel); waits for the next page.</summary>
     public static void Choose(string label)
     {

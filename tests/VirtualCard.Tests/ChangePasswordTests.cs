@@ -44,11 +44,7 @@ public class ChangePasswordTests
     public void ChangeIsRefusedBeforeTheServerWhenAFieldIsWrong()
     {
         NewPhone();
-        Preferences.Set("IsUserChoise", true);
-        Preferences.Set("IsQrCodeSelected", true);
-        Start();
-        Login();
-        Until(() => Page is QrcodePage);
+        LoginWithTypeChosen(qrCode: true);
         Tap("PasswordIconLabel");
         Until(() => Page is ChangePasswordPage);
 

@@ -31,13 +31,7 @@ public class LoginTests
     public void LoginAfterAChosenTypeGoesToThatPage()
     {
         NewPhone();
-        Preferences.Set("IsUserChoise", true);
-        Preferences.Set("IsQrCodeSelected", true);
-        Start();
-
-        Login();
-
-        Until(() => Page is QrcodePage);
+        LoginWithTypeChosen(qrCode: true);
     }
 
     [Fact]

@@ -66,11 +66,7 @@ public class QrAndClockTypeTests
     public void QrPageLinksOpenPrivacyAndChangePasswordAndLogOut()
     {
         NewPhone();
-        Preferences.Set("IsUserChoise", true);
-        Preferences.Set("IsQrCodeSelected", true);
-        Start();
-        Login();
-        Until(() => Page is QrcodePage);
+        LoginWithTypeChosen(qrCode: true);
         Tap("CircleInfoLabel");
         Until(() => Phone.OpenedUrls.Contains("https://www.company.example/es/politica-de-privacidad"));
 

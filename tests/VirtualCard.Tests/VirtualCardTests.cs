@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using MauiStubs;
-using Microsoft.Maui.Storage;
 using VirtualCard.Pages.Views;
 using VirtualCard.Resources.Texts;
 using VirtualCard.Services;
@@ -29,14 +28,11 @@ public class VirtualCardTests
         return ((Controls.View)view.FindByName("MessageStackLayout")).Opacity == 1 ? ((Controls.Span)view.FindByName("FirstSpan")).Text : null;
     }
 
-    static void OpenCard(bool chosenBefore = false)
+    static void OpenCard()
     {
-        Preferences.Set("IsUserChoise", chosenBefore);
         Start();
         Login();
-        if (!chosenBefore)
-            Choose("VirtualCardLabel");
-        Until(() => Page is VirtualCardPage);
+        Choose("VirtualCardLabel");
     }
 
     [Fact]
@@ -150,7 +146,7 @@ public class VirtualCardTests
     public void CardPageLinksOpenPrivacyAndChangePasswordAndLogOut()
     {
         NewPhone();
-        OpenCard(chosenBefore: true);
+        LoginWithTypeChosen(qrCode: false);
         Tap("CircleInfoLabel");
         Until(() => Phone.OpenedUrls.Any(u => u.EndsWith("/es/politica-de-privacidad")));
 
