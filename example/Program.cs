@@ -123,7 +123,11 @@ void Print()
     var page = CurrentPage();
     var background = (page.Background as LinearGradientBrush)?.GradientStops[0].Color.ToHex();
     Console.WriteLine($"== {page.GetType().Name}{(background == null ? "" : $" (background {background})")}");
-    Show(((ContentPage)page).Content, page, "  ");
+    // The page's x:Name fields (its own and BasePage's), by element.
+    var names = page.GetType().BaseType.GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+        .Concat(page.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+        .Where(f => f.GetValue(page) is Element).DistinctBy(f => f.GetValue(page)).ToDictionary(f => f.GetValue(page), f => f.Name);
+    Show(((ContentPage)page).Content, names, "  ");
     foreach (var url in Phone.OpenedUrls)
         Console.WriteLine($"  browser: {url}");
     Phone.OpenedUrls.Clear();
@@ -133,12 +137,11 @@ void Print()
 }
 
 // Prints the visible texts under the element; a named overlay (popup, loading, message) heads its own lines.
-void Show(Element element, Page page, string indent)
+void Show(Element element, Dictionary<object, string> names, string indent)
 {
     if (element is not VisualElement view || !view.IsVisible || view.Opacity <= 0 || Math.Abs(view.TranslationY) > 1000)
         return;
-    var name = page.GetType().BaseType.GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Concat(page.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
-        .FirstOrDefault(f => f.GetValue(page) == element)?.Name;
+    var name = names.GetValueOrDefault(element);
     var text = element switch
     {
         Label label => label.Text ?? label.FormattedText?.ToString(),
@@ -160,7 +163,7 @@ void Show(Element element, Page page, string indent)
         var output = Console.Out;
         var lines = new StringWriter();
         Console.SetOut(lines);
-        Show(overlay.Content, page, indent + "  ");
+        Show(overlay.Content, names, indent + "  ");
         Console.SetOut(output);
         if (lines.ToString().Length > 0)
             Console.Write($"{indent}[{name}]\n{lines}");
@@ -174,5 +177,5 @@ void Show(Element element, Page page, string indent)
         _ => [],
     };
     foreach (var child in children)
-        Show(child, page, indent);
+        Show(child, names, indent);
 }
