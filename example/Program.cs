@@ -21,6 +21,18 @@ var clocks = new Dictionary<string, Clock>();
 
 NetworkService.NET_ONE_ENDPOINT = NetworkService.NET_SIX_ENDPOINT = NetworkService.BASE_ENDPOINT =
     Environment.GetEnvironmentVariable("VIRTUALCARD_SERVER") ?? "http://127.0.0.1:5080";
+// The phone's state before the app starts: lines as in the input, separated by ';'.
+foreach (var line in (Environment.GetEnvironmentVariable("VIRTUALCARD_PHONE") ?? "").Split(';'))
+{
+    try
+    {
+        Handle(line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries));
+    }
+    catch (Exception ex)
+    {
+        Console.WriteLine($"! {ex.Message}");
+    }
+}
 var application = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
 application.OnCreate();
 var activity = new MainActivity();
