@@ -23,16 +23,7 @@ NetworkService.NET_ONE_ENDPOINT = NetworkService.NET_SIX_ENDPOINT = NetworkServi
     Environment.GetEnvironmentVariable("VIRTUALCARD_SERVER") ?? "http://127.0.0.1:5080";
 // The phone's state before the app starts: lines as in the input, separated by ';'.
 foreach (var line in (Environment.GetEnvironmentVariable("VIRTUALCARD_PHONE") ?? "").Split(';'))
-{
-    try
-    {
-        Handle(line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries));
-    }
-    catch (Exception ex)
-    {
-        Console.WriteLine($"! {ex.Message}");
-    }
-}
+    HandleLine(line);
 var application = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
 application.OnCreate();
 var activity = new MainActivity();
@@ -59,6 +50,19 @@ while (running)
         continue;
     if (line == null)
         break;
+    HandleLine(line);
+    if (Phone.Closed)
+    {
+        activity.PerformPause();
+        Console.WriteLine("(app closed)");
+        break;
+    }
+    Print();
+}
+
+// A line of input: its error is printed, and the run goes on.
+void HandleLine(string line)
+{
     try
     {
         Handle(line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries));
@@ -67,13 +71,6 @@ while (running)
     {
         Console.WriteLine($"! {ex.Message}");
     }
-    if (Phone.Closed)
-    {
-        activity.PerformPause();
-        Console.WriteLine("(app closed)");
-        break;
-    }
-    Print();
 }
 
 void Handle(string[] words)
