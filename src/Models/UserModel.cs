@@ -51,9 +51,9 @@ public class UserModel
         if (!string.IsNullOrEmpty(tempColor) && tempColor.Contains('#') && tempColor.Length == 7)
         {
             loginResponse.appColor = tempColor;
-            user.HasPersonalColor = !string.IsNullOrEmpty(loginResponse.appColor);
-            user.PersonalColor = loginResponse.appColor;
         }
+        user.HasPersonalColor = !string.IsNullOrEmpty(loginResponse.appColor);
+        user.PersonalColor = loginResponse.appColor;
 
         // Gestión de logos corporativos.
         string tempLogo = Preferences.Get("LogoCompany", string.Empty);

@@ -17,6 +17,7 @@ public static class CompanyServer
         public string card { get; set; }
         public List<string> funciones { get; set; }
         public bool changePassword { get; set; }
+        public string appColor { get; set; }
     }
 
     public static WebApplication Start(string url, string usersFile)
@@ -34,7 +35,7 @@ public static class CompanyServer
 
             var sesion = Guid.NewGuid().ToString("N");
             sessions[sesion] = user;
-            return Results.Json(new { user.nombre, user.card, id_user = user.usuario, user.funciones, user.changePassword, sesion, op = 1, ok = true });
+            return Results.Json(new { user.nombre, user.card, id_user = user.usuario, user.funciones, user.changePassword, user.appColor, sesion, op = 1, ok = true });
         });
 
         app.MapPost("/chpwd", (HttpRequest request, User change) =>

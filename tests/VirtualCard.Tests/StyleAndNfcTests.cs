@@ -48,7 +48,7 @@ public class StyleAndNfcTests
     }
 
     [Fact]
-    public void ColourNotInHexFormAndNoLogoLeaveTheDefaults()
+    public void ColourNotInHexFormLeavesTheServersColourOrTheDefaults()
     {
         NewPhone();
         Preferences.Set("ColorBackgroundTest", "2E7D32A");
@@ -60,6 +60,14 @@ public class StyleAndNfcTests
         Assert.Equal(Color.FromArgb("#4B7FB3"), ColorOf("CardView"));
         Assert.Equal("logowhite.png", Logo("CardLogo"));
         Assert.Equal("Virtual Card", Find<Controls.Label>("CardCompanyText").Text);
+
+        NewPhone();
+        Preferences.Set("ColorBackgroundTest", "2E7D32A");
+        Start();
+        Login("eva", "eva123"); // her company's server sends #8E24AA
+        Choose("VirtualCardLabel");
+        Until(() => Gradient() != null);
+        Assert.Equal(Color.FromArgb("#8E24AA"), ColorOf("CardView"));
     }
 
     [Fact]
