@@ -9,7 +9,7 @@ namespace VirtualCard.Services
         {
             string host = Preferences.Get("UserHost", string.Empty)!;
             string user = Preferences.Get("UserUser", string.Empty)!;
-            string pass = Preferences.Get("UserPass", string.Empty)!;
+            string pass = SecureStorage.GetAsync("UserPass").GetAwaiter().GetResult() ?? string.Empty;
             string name = Preferences.Get("UserName", string.Empty)!;
             string cardId = Preferences.Get("CardId", string.Empty)!;
             bool hasOffline = Preferences.Get("HasOffline", false);
@@ -46,7 +46,8 @@ namespace VirtualCard.Services
         {
             Preferences.Set("UserHost", user.Host);
             Preferences.Set("UserUser", user.User);
-            Preferences.Set("UserPass", user.Pass);
+            SecureStorage.SetAsync("UserPass", user.Pass).GetAwaiter().GetResult();
+            Preferences.Remove("UserPass");
             Preferences.Set("UserName", user.Name);
             Preferences.Set("CardId", user.IdCard);
             Preferences.Set("HasOffline", user.HasOffline);

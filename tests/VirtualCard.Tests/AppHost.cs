@@ -25,6 +25,7 @@ public static class AppHost
     {
         Loop = MainLoop.Install();
         Preferences.Clear();
+        SecureStorage.RemoveAll();
         Phone.Reset();
         Radio.Reset();
         Settings.UserModel = null;

@@ -32,7 +32,7 @@ public class ChangePasswordTests
         Change("luis123", "luis456", "luis456");
         Until(() => Popup == Texts.ChangedPassword);
         Until(() => Page is LoginPage);
-        Assert.Equal("luis456", Preferences.Get("UserPass", ""));
+        Assert.Equal("luis456", SecureStorage.GetAsync("UserPass").Result);
 
         Login("luis", "luis123");
         Until(() => Popup == "Wrong company, user or password");
@@ -63,6 +63,6 @@ public class ChangePasswordTests
 
         Run(300);
         Assert.IsType<ChangePasswordPage>(Page);
-        Assert.Equal("ana123", Preferences.Get("UserPass", ""));
+        Assert.Equal("ana123", SecureStorage.GetAsync("UserPass").Result);
     }
 }

@@ -24,7 +24,8 @@ public class LoginTests
         Until(() => Page is ClockTypePage);
         Assert.Equal("Ana García", Settings.UserModel.Name);
         Assert.Equal("1001", Preferences.Get("CardId", ""));
-        Assert.Equal("ana123", Preferences.Get("UserPass", ""));
+        Assert.Equal("ana123", SecureStorage.GetAsync("UserPass").Result);
+        Assert.Empty(Preferences.Get("UserPass", "")); // the password is kept in secure storage only
     }
 
     [Fact]

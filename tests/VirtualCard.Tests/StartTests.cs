@@ -13,8 +13,9 @@ public class StartTests
 {
     static void SaveAutoLogin(string pass = "ana123", string card = "1001")
     {
-        foreach (var (key, value) in new[] { ("UserHost", "acme"), ("UserUser", "ana"), ("UserPass", pass), ("UserName", "Ana García"), ("CardId", card) })
+        foreach (var (key, value) in new[] { ("UserHost", "acme"), ("UserUser", "ana"), ("UserName", "Ana García"), ("CardId", card) })
             Preferences.Set(key, value);
+        SecureStorage.SetAsync("UserPass", pass).Wait();
         Preferences.Set("Saved", true);
         Preferences.Set("IsUserChoise", true);
         Preferences.Set("IsQrCodeSelected", true);

@@ -90,7 +90,7 @@ public class LoginViewModel : BaseViewModel
         Saved = isSaved;
         Host = Preferences.Get("UserHost", string.Empty);
         User = Saved ? Preferences.Get("UserUser", string.Empty) : string.Empty;
-        Pass = Saved ? Preferences.Get("UserPass", string.Empty) : string.Empty;
+        Pass = Saved ? SecureStorage.GetAsync("UserPass").GetAwaiter().GetResult() ?? string.Empty : string.Empty;
         IsBiometricsEnabled = Preferences.Get("BiometricsEnabled", false);
         BiometricColour = IsBiometricsEnabled
             ? "#50C878"
