@@ -27,6 +27,7 @@ public partial class VirtualCardPage : BasePage
     private bool isBusted;
     private bool isSuperBusted;
     private bool isPressed;
+    private bool isPageFocused;
     System.Timers.Timer boostTimer;
 
     readonly Stopwatch stopWatch = new();
@@ -52,20 +53,6 @@ public partial class VirtualCardPage : BasePage
         InitializeComponent();
         CanvasView.PaintSurface += OnCanvasViewPaintSurface;
         stopWatch.Start();
-        Dispatcher.StartTimer(TimeSpan.FromMilliseconds(33), () =>
-        {
-            if (timeSpan < 0.99)
-            {
-                timeSpan = (float)(stopWatch.Elapsed.TotalMilliseconds % CYCLETIME / CYCLETIME);
-                CanvasView.InvalidateSurface();
-            }
-            else
-            {
-                timeSpan = 0.5f;
-            }
-
-            return true;
-        });
 
         if (App.IsAndroid)
         {
@@ -404,6 +391,21 @@ public partial class VirtualCardPage : BasePage
     protected override async void OnAppearing()
     {
         base.OnAppearing();
+        isPageFocused = true;
+        Dispatcher.StartTimer(TimeSpan.FromMilliseconds(33), () =>
+        {
+            if (timeSpan < 0.99)
+            {
+                timeSpan = (float)(stopWatch.Elapsed.TotalMilliseconds % CYCLETIME / CYCLETIME);
+                CanvasView.InvalidateSurface();
+            }
+            else
+            {
+                timeSpan = 0.5f;
+            }
+
+            return isPageFocused;
+        });
         CardHost.Text = Settings.UserModel.Host;
         CardUserName.Text = Settings.UserModel.Name;
         CardId.Text = Settings.UserModel.IdCard;
@@ -449,6 +451,7 @@ public partial class VirtualCardPage : BasePage
     protected override async void OnDisappearing()
     {
         base.OnDisappearing();
+        isPageFocused = false;
         await Task.Delay(500);
         await bleService.StopScan();
         bleService.Bluetooth.StateChanged -= Ble_StateChanged;

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using MauiStubs;
+using SkiaSharp.Views.Maui.Controls;
 using VirtualCard.Pages.Views;
 using VirtualCard.Resources.Texts;
 using VirtualCard.Services;
@@ -155,10 +156,17 @@ public class VirtualCardTests
         Run(1000);
         Tap("BackButton");
         Until(() => Page is VirtualCardPage);
+        var paints = 0;
+        Find<SKCanvasView>("CanvasView").PaintSurface += (_, _) => paints++;
+        Until(() => paints > 0); // the scanning animation runs again
         var clock = PutClock(-50);
         Until(() => clock.Received.Count == 1);
 
         Tap("LogoutCircleInfo");
         Until(() => Page is LoginPage);
+        Run(100);
+        paints = 0;
+        Run(500);
+        Assert.Equal(0, paints); // the page that was left draws no more
     }
 }
