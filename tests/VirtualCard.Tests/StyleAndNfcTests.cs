@@ -48,7 +48,7 @@ public class StyleAndNfcTests
     }
 
     [Fact]
-    public void ColourNotInHexFormLeavesTheServersColourOrTheDefaults()
+    public void ColourNotInHexFormAndNoLogoLeaveTheServersColourOrTheDefaults()
     {
         NewPhone();
         Preferences.Set("ColorBackgroundTest", "2E7D32A");
