@@ -10,7 +10,7 @@ namespace VirtualCard
     {
         public static readonly bool IsAndroid = DeviceInfo.Platform == DevicePlatform.Android;
         public static readonly bool IsPhone = DeviceInfo.Idiom == DeviceIdiom.Phone;
-        public static readonly double ScreenWith = DeviceDisplay.MainDisplayInfo.Width / DeviceDisplay.MainDisplayInfo.Density;
+        public static readonly double ScreenWidth = DeviceDisplay.MainDisplayInfo.Width / DeviceDisplay.MainDisplayInfo.Density;
         public static readonly double ScreenHeight = DeviceDisplay.MainDisplayInfo.Height / DeviceDisplay.MainDisplayInfo.Density;
         public App()
         {

@@ -2,9 +2,9 @@ using VirtualCard.Resources.Texts;
 
 namespace VirtualCard.Pages.ContentViews;
 
-public partial class MesageView : ContentView
+public partial class MessageView : ContentView
 {
-    public MesageView()
+    public MessageView()
     {
         this.InitializeComponent();
     }

@@ -33,7 +33,7 @@ public partial class LoginPage : BasePage
 
         if (App.IsPhone)
         {
-            if (App.ScreenWith > 440)
+            if (App.ScreenWidth > 440)
             {
                 LoginBorder.Margin = new Thickness(85, 0);
             }

@@ -24,8 +24,8 @@ public partial class VirtualCardPage : BasePage
     private bool allocated;
     private float timeSpan;
     private int tapCounter;
-    private bool isBusted;
-    private bool isSuperBusted;
+    private bool isBoosted;
+    private bool isSuperBoosted;
     private bool isPressed;
     private bool isPageFocused;
     System.Timers.Timer boostTimer;
@@ -75,7 +75,7 @@ public partial class VirtualCardPage : BasePage
                 };
             }
 
-            if (App.ScreenWith > 430)
+            if (App.ScreenWidth > 430)
             {
                 GridMain.Margin = new Thickness(30, 10);
                 CardView.Shadow.Radius = 4;
@@ -86,13 +86,13 @@ public partial class VirtualCardPage : BasePage
         }
         else if (App.IsPhone)
         {
-            var widthRequest = App.ScreenWith - 20;
+            var widthRequest = App.ScreenWidth - 20;
             CardView.WidthRequest = widthRequest;
             CardView.HeightRequest = CardView.WidthRequest / 1.58;
         }
         else
         {
-            double widthRequest = App.ScreenWith > 950 ? App.ScreenWith - 200 : (App.ScreenWith - 120) ;
+            double widthRequest = App.ScreenWidth > 950 ? App.ScreenWidth - 200 : (App.ScreenWidth - 120) ;
             CardView.WidthRequest = widthRequest;
             CardView.HeightRequest = CardView.WidthRequest / 1.58;
         }
@@ -126,14 +126,14 @@ public partial class VirtualCardPage : BasePage
     async private void BleService_FailureSend(object sender, EventArgs e)
     {
         StopLoading();
-        UnBust(false);
+        UnBoost(false);
         await ShowMessage(false, HeaderGrid);
     }
 
     async private void BleService_SuccesSend(object sender, EventArgs e)
     {
         StopLoading();
-        UnBust(false);
+        UnBoost(false);
         await ShowMessage(true, HeaderGrid);
     }
 
@@ -168,7 +168,7 @@ public partial class VirtualCardPage : BasePage
                 _ => 205f + 50f * timeSpan,
             };
 
-            SKColor strokeColor = isSuperBusted ? new(252, 159, 0, (byte)(255 - alpha)) : isBusted ? new(133, 225, 143, (byte)(255 - alpha)) : new(8, 134, 252, (byte)(255 - alpha));
+            SKColor strokeColor = isSuperBoosted ? new(252, 159, 0, (byte)(255 - alpha)) : isBoosted ? new(133, 225, 143, (byte)(255 - alpha)) : new(8, 134, 252, (byte)(255 - alpha));
             paint.Color = strokeColor;
 
             canvas.DrawCircle(center.X, center.Y, localRadius, paint);
@@ -186,11 +186,11 @@ public partial class VirtualCardPage : BasePage
             tapCounter = 0;
             return false;
         });
-        if (isBusted || tapCounter <= 1) return;
+        if (isBoosted || tapCounter <= 1) return;
         Boost(-70, -61, "#11C222", "#1011C222", Texts.Ble_MediumDistance);
         Dispatcher.StartTimer(TimeSpan.FromSeconds(15), () =>
         {
-            UnBust(true);
+            UnBoost(true);
             return false;
         });
     }
@@ -199,7 +199,7 @@ public partial class VirtualCardPage : BasePage
         if (isPressed) return;
         isPressed = true;
         boostTimer = new(2000);
-        boostTimer.Elapsed += OnBustTimerElapsed;
+        boostTimer.Elapsed += OnBoostTimerElapsed;
         boostTimer.AutoReset = false;
         boostTimer.Start();
     }
@@ -207,13 +207,13 @@ public partial class VirtualCardPage : BasePage
     {
         isPressed = false;
     }
-    void OnBustTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
+    void OnBoostTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
     {
         if (!isPressed) return;
         SuperBoost(-94, -90, "#FDCA00", "#10FDCA00", Texts.Ble_LargeDistance);
         Dispatcher.StartTimer(TimeSpan.FromSeconds(15), () =>
         {
-            UnBust(true);
+            UnBoost(true);
             isPressed = false;
             return false;
         });
@@ -317,7 +317,7 @@ public partial class VirtualCardPage : BasePage
         {
             bleService.Boost(androidValue, iosValue);
             CYCLETIME = 1500;
-            isBusted = true;
+            isBoosted = true;
             BleImageIcon.Source = "bleicon_green.png";
             PancakeContainer.BackgroundColor = Color.FromArgb(backGroundColor);
             PancakeContainer.Stroke = Color.FromArgb(color);
@@ -331,7 +331,7 @@ public partial class VirtualCardPage : BasePage
         {
             bleService.Boost(androidValue, iosValue);
             CYCLETIME = 1000;
-            isSuperBusted = true;
+            isSuperBoosted = true;
             BleImageIcon.Source = "bleicon_orange.png";
             PancakeContainer.BackgroundColor = Color.FromArgb(backGroundColor);
             PancakeContainer.Stroke = Color.FromArgb(color);
@@ -339,13 +339,13 @@ public partial class VirtualCardPage : BasePage
             await ShowPopup(messageText);
         });
     }
-    public async void UnBust(bool needShowMessage)
+    public async void UnBoost(bool needShowMessage)
     {
         await MainThread.InvokeOnMainThreadAsync(async () =>
         {
             CYCLETIME = 2500;
-            isBusted = false;
-            isSuperBusted = false;
+            isBoosted = false;
+            isSuperBoosted = false;
             bleService.UnBoost();
             PancakeContainer.BackgroundColor = Color.FromArgb("#10277ED5");
             PancakeContainer.Stroke = Color.FromArgb("#277ED5");
