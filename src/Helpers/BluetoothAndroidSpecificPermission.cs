@@ -11,5 +11,5 @@ namespace VirtualCard.Helpers;
 public class BluetoothAndroidSpecificPermissionNew : Permissions.BasePlatformPermission
 {
     public override (string androidPermission, bool isRuntime)[] RequiredPermissions =>
-        [((Android.Manifest.Permission.BluetoothScan), true), ((Android.Manifest.Permission.BluetoothConnect), true)];
+        [(Android.Manifest.Permission.BluetoothScan, true), (Android.Manifest.Permission.BluetoothConnect, true)];
 }

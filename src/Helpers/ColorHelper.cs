@@ -17,6 +17,6 @@ public static class ColorHelper
 
     public static bool IsDarkColor(string hexcolor)
     {
-        return Color.FromArgb(hexcolor).IsDarkForTheEye() is true;
+        return Color.FromArgb(hexcolor).IsDarkForTheEye();
     }
 }

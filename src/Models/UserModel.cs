@@ -59,10 +59,8 @@ public class UserModel
         string tempLogo = Preferences.Get("LogoCompany", string.Empty);
         if (!string.IsNullOrEmpty(tempLogo))
         {
-            string logo = tempLogo;
-
             user.HasPersonalLogo = true;
-            user.PersonalLogo = logo;
+            user.PersonalLogo = tempLogo;
 
             user.CompanyName = Preferences.Get("CompanyName", string.Empty);
         }

@@ -9,13 +9,10 @@ namespace VirtualCard.Services
     {
         public static async Task<bool> AuthenticateAsync()
         {
-            AuthenticationRequestConfiguration conf;
-            FingerprintAuthenticationResult result;
-
             if (!await IsAvailableAsync()) return false;
 
-            conf = new AuthenticationRequestConfiguration("Biometrics", Texts.BiometricService_Request);
-            result = await CrossFingerprint.Current.AuthenticateAsync(conf);
+            var conf = new AuthenticationRequestConfiguration("Biometrics", Texts.BiometricService_Request);
+            var result = await CrossFingerprint.Current.AuthenticateAsync(conf);
 
             if (!result.Authenticated) Settings.CurrentPage.ShowError(Texts.BiometricService_UserNotRecognized);
 
@@ -23,9 +20,7 @@ namespace VirtualCard.Services
         }
         private static async Task<bool> IsAvailableAsync()
         {
-            bool res;
-
-            res = await CrossFingerprint.Current.IsAvailableAsync();
+            bool res = await CrossFingerprint.Current.IsAvailableAsync();
             if (!res) Settings.CurrentPage.ShowError(Texts.BiometricService_BiometricNotAvaible);
 
             return res;

@@ -35,10 +35,10 @@ public partial class PopupView : ContentView
 
     private async Task Show()
     {
-        _ = await this.TranslateTo(0, 0, length: 300, easing: Easing.CubicOut);
+        await this.TranslateTo(0, 0, length: 300, easing: Easing.CubicOut);
         await Task.Delay(3000);
 
-        _ = await this.FadeTo(0, length: 300, Easing.Linear);
+        await this.FadeTo(0, length: 300, Easing.Linear);
         this.TranslationY = 1200;
         this.Opacity = 1;
     }

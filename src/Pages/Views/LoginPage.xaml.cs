@@ -63,9 +63,8 @@ public partial class LoginPage : BasePage
 
     private void CheckboxAutoLogin_CheckedChanged(object sender, CheckedChangedEventArgs e)
     {
-        var value = e.Value;
-        viewModel.Saved = value;
-        Preferences.Set("Saved", value);
+        viewModel.Saved = e.Value;
+        Preferences.Set("Saved", e.Value);
     }
 
     private void UnfocusEntries(object sender, TappedEventArgs e)
