@@ -14,6 +14,7 @@ public partial class QrcodePage : BasePage
     int elapsedTime;
     bool loaded;
     bool isPageFocused;
+    int refreshLoop;
     
     string colorDark = "#4B7FB3";
     string colorLight = "#277ED5";
@@ -155,6 +156,7 @@ public partial class QrcodePage : BasePage
 
     async void RefreshQrCode()
     {
+        int loop = ++refreshLoop;
         while(isPageFocused)
         {
             if(!loaded)
@@ -171,6 +173,7 @@ public partial class QrcodePage : BasePage
             for(int i = 0;i < steps;i++)
             {
                 await Task.Delay(interval);
+                if(loop != refreshLoop) return;
                 elapsedTime += interval;
                 var progress = (double)elapsedTime / totalTime;
                 if(progress >= 0.85)

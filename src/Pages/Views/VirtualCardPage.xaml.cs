@@ -206,6 +206,7 @@ public partial class VirtualCardPage : BasePage
     private void BLEButton_Released(object sender, EventArgs e)
     {
         isPressed = false;
+        boostTimer?.Stop();
     }
     void OnBoostTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
     {
