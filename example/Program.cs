@@ -163,7 +163,7 @@ void Show(Element element, Dictionary<object, string> names, string indent)
         CircularProgressBar bar => $"{bar.Progress:P0} {bar.Color.ToHex()}",
         _ => null,
     };
-    if (text != null && text.All(c => c >= '\ue000' && c <= '\uf8ff'))
+    if (text != null && text.Length > 0 && text.All(c => c >= '\ue000' && c <= '\uf8ff'))
         text = "(icon)";
     if (text != null)
         Console.WriteLine($"{indent}{element.GetType().Name}{(name == null ? "" : " " + name)}: {text.Replace("\n", " / ")}");
